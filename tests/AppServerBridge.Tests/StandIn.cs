@@ -45,7 +45,7 @@ namespace AppServerBridge.Tests
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true
             });
-            process.StandardOutput.ReadLine();
+            Assert.StartsWith("Listening", process.StandardOutput.ReadLine());
             _ = process.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
         }
 
