@@ -7,7 +7,7 @@ using AppServerBridge;
 
 AppServerClient client = new AppServerClient();
 client.Set_Appserver(args[0], args[1]);
-int result = client.ProgramLogin(new object[] { args[2], args[3] }, out object dataOut, out string text);
+int result = client.ProgramLogin(new object[] { args[2], args[3] }, out _, out string text);
 Console.WriteLine("Login: " + result + " " + text);
 try
 {

@@ -40,7 +40,7 @@ namespace AppServerBridge.Tests
                 root = Path.GetDirectoryName(root);
             }
             string server = Path.Combine(root, "stubs", "AppServer", "bin", "Debug", "net48", "AppServer.exe");
-            process = Process.Start(new ProcessStartInfo("mono", server + " " + Port + " tester:pw")
+            process = Process.Start(new ProcessStartInfo("mono", server + " " + Port + " " + Login[0] + ":" + Login[1])
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true
