@@ -63,7 +63,8 @@ namespace AppServerBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // The old channel in com is replaced without being closed or aborted.
+            // The old channel in com, often faulted after a dropped connection, is let go first.
+            Dispose();
             ServiceWrapper<IAppServerService> service = new ServiceWrapper<IAppServerService>(valueA, valueB);
             com = service.Channel;
         }
@@ -94,11 +95,10 @@ namespace AppServerBridge
                 object x = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (x == null) { return System.DBNull.Value; } else return x;
             }
-            catch (TimeoutException)
+            catch (TimeoutException m)
             {
-                InicializaServer();
-                object x = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (x == null) { return System.DBNull.Value; } else return x;
+                // The server may already have applied the delta, so it is not sent again.
+                throw new COMException(m.GetType().FullName + Message);
             }
             catch (Exception m)
             {
@@ -323,13 +323,13 @@ namespace AppServerBridge
             {
                 p_data_out = (Int32) 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException t)
             {
                 p_data_out = (Int32) 0;
                 p_txtError = t.Message;
-                return 0;
+                return 1;
             }
             catch (Exception m)
             {
@@ -538,14 +538,10 @@ namespace AppServerBridge
                 pDataOUT = pDatosSalida;
                 return val;
             }
-            catch (TimeoutException)
+            catch (TimeoutException m)
             {
-                InicializaServer();
-                Object[] pDatosEntrada = (Object[])pDataIN;
-                Object[] pDatosSalida;
-                Int32 val = com.EjecutarSQL(pDatosEntrada, out pDatosSalida, out pStError);
-                pDataOUT = pDatosSalida;
-                return val;
+                // The server may already have run the statement, so it is not sent again.
+                throw new COMException(m.GetType().FullName + "  " + Message);
             }
             catch (Exception m)
             {
@@ -555,8 +551,9 @@ namespace AppServerBridge
 
         #region IDisposable Members
         /// <summary>
-        /// A faulted channel must be aborted, because calling Close on it throws. com is left set,
-        /// so a later call on this object uses the closed channel.
+        /// A faulted channel must be aborted, because calling Close on it throws, and so must one
+        /// whose connection has dropped unnoticed, on which Close fails. com is left set, so a
+        /// later call on this object uses the closed channel.
         /// </summary>
         public void Dispose()
         {
@@ -570,7 +567,8 @@ namespace AppServerBridge
                 }
                 else
                 {
-                    channel.Close();
+                    try { channel.Close(); }
+                    catch (CommunicationException) { channel.Abort(); }
                 }
             }
         }

@@ -17,8 +17,8 @@ namespace AppServerBridge
         /// </summary>
         void Set_Appserver(string valueA, string valueB);
         /// <summary>
-        /// Its input is saved for logging in again after a reconnect. It returns 0, not an
-        /// exception, when the server cannot be reached.
+        /// Its input is saved for logging in again after a reconnect. It returns 1 with the error
+        /// text, not an exception, when the server cannot be reached.
         /// </summary>
         Int32 ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
         Int32 Generic(object pDataIN, out object pDataOUT);

@@ -34,14 +34,14 @@ namespace AppServerBridge.Tests
         }
 
         [Fact]
-        public void AFailedLoginGivesOneAndAnUnreachableServerGivesZeroWithTheErrorText()
+        public void AFailedLoginOrAnUnreachableServerGivesOneWithTheErrorText()
         {
             AppServerClient client = new AppServerClient();
             client.Set_Appserver("127.0.0.1", server.Port.ToString());
             Assert.Equal(1, client.ProgramLogin(new object[] { "tester", "wrong" }, out _, out string text));
             Assert.Equal("Wrong user or password for tester", text);
             client.Set_Appserver("127.0.0.1", StandIn.FreePort().ToString());
-            Assert.Equal(0, client.ProgramLogin(StandIn.Login, out _, out text));
+            Assert.Equal(1, client.ProgramLogin(StandIn.Login, out _, out text));
             Assert.StartsWith("Could not connect to net.tcp://127.0.0.1:", text);
         }
 
@@ -214,6 +214,10 @@ namespace AppServerBridge.Tests
                 // faulted: Dispose must abort it, as Close would throw.
                 Assert.Throws<COMException>(() => client.Generic(new object[] { 1 }, out _));
                 client.Dispose();
+                // With the server gone the new login fails, so the retry does not go out.
+                client = own.Client();
+                own.Dispose();
+                Assert.Throws<COMException>(() => client.AS_GetProviderNames());
             }
         }
     }
