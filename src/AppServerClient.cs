@@ -32,11 +32,11 @@ namespace AppServerBridge
         private Object g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// The two values last passed to Set_Appserver, kept so InicializaServer can build a fresh
+        /// The host and port last passed to Set_Appserver, kept so InicializaServer can build a fresh
         /// channel with the same settings.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         #region "Constructores de la Clase"
         public AppServerClient()
@@ -50,7 +50,7 @@ namespace AppServerBridge
 		/// </summary>
 		private void InicializaServer()
 		{
-			Set_Appserver(g_valueA, g_valueB);
+			Set_Appserver(g_host, g_port);
             // A result of 1 means the new login failed; throwing stops the retry from going out on
             // a channel that is not logged in.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -59,13 +59,13 @@ namespace AppServerBridge
             }
 		}
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // The old channel in com, often faulted after a dropped connection, is let go first.
             Dispose();
-            ServiceWrapper<IAppServerService> service = new ServiceWrapper<IAppServerService>(valueA, valueB);
+            ServiceWrapper<IAppServerService> service = new ServiceWrapper<IAppServerService>(host, port);
             com = service.Channel;
         }
 

@@ -15,7 +15,7 @@ namespace AppServerBridge
         /// <summary>
         /// Must be called before any other member, since it creates the channel every call uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         /// <summary>
         /// Its input is saved for logging in again after a reconnect. It returns 1 with the error
         /// text, not an exception, when the server cannot be reached.

@@ -3,18 +3,17 @@ using System.ServiceModel;
 namespace ValreviaDiscovery
 {
     /// <summary>
-    /// Builds the channel to the application server: net.tcp://{valueA}:{valueB}/, where valueA
-    /// is the server's host name or address and valueB its port. The contract requires a
-    /// session, which NetTcpBinding gives.
+    /// Builds the channel to the application server at net.tcp://{host}:{port}/. The contract
+    /// requires a session, which NetTcpBinding gives.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/"));
             Channel = factory.CreateChannel();
         }
     }
