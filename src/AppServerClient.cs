@@ -70,7 +70,7 @@ namespace AppServerBridge
         }
 
         /// <summary>
-        /// Has an empty body, and nothing shown subscribes it to any event.
+        /// Has an empty body, and nothing subscribes it to any event.
         /// </summary>
         private void OnChannelFaulted(object sender, EventArgs e)
         {
@@ -114,10 +114,9 @@ namespace AppServerBridge
             // array.
             if (Params is System.DBNull) { Params = ""; }
             object[] aux;
-            // The DBNull test is always true here, because a DBNull is never an object[]. Any
-            // value that is not an array is wrapped as a single element, because the contract
+            // Any value that is not an array is wrapped as a single element, because the contract
             // takes object[].
-            if (Params is Object[] && (!(Params is System.DBNull)))
+            if (Params is Object[])
             {
                 aux = (Object[])Params;
             }
@@ -321,13 +320,13 @@ namespace AppServerBridge
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }catch (CommunicationException e)
             {
-                p_data_out = (Int32) 0;
+                p_data_out = 0;
                 p_txtError = e.Message;
                 return 1;
             }
             catch (TimeoutException t)
             {
-                p_data_out = (Int32) 0;
+                p_data_out = 0;
                 p_txtError = t.Message;
                 return 1;
             }
@@ -464,8 +463,7 @@ namespace AppServerBridge
             try
             {
                 Object[] pDatosEntrada = (Object[]) pDataIN;
-                Int32 val = com.GenerarRMT(pDatosEntrada);
-                return val;
+                return com.GenerarRMT(pDatosEntrada);
             }
             catch (FaultException e)
             {
